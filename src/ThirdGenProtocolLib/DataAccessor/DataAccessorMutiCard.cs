@@ -9,14 +9,11 @@ using SI.ControllerMode;
 using SI.ControllerNetworkLayer;
 using SI.ControllerNetworkLayer.XCenter;
 using SI.ControllerMode.XxController;
-using Nova.SampleFrameWork.Common.Log;
 using Newtonsoft.Json;
 using Common.Log;
 using ThirdGenProtocolLib.Common;
 using System.Diagnostics;
-using ThirdGenProtocolLib.Manager;
 using ProtocalLibComomon.Logic;
-using SI.ControllerNetworkLayer.PlugInCard;
 
 namespace ThirdGenProtocolLib
 {
