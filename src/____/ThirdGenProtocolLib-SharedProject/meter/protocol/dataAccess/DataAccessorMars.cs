@@ -175,7 +175,7 @@ namespace ThirdGenProtocol
                 }
 
                 //port mode
-                SendPortMode(packageRequestV3);
+                result = SendPortMode(packageRequestV3);
             }
             #endregion
 
@@ -478,11 +478,11 @@ namespace ThirdGenProtocol
                     DataThree = realDatabuffer,
                     SleepTime = protocolBuff[14] + (protocolBuff[15] << 8),
                     Timeout = protocolBuff[16] + (protocolBuff[17] << 8),
-                    AfterTimeout = protocolBuff[18] + (protocolBuff[19] << 8),
+                    AfterTimeout = protocolBuff[18] + ((protocolBuff[19] & 0x7F) << 8),
 
                 };
 
-                if ((package.AfterTimeout & 0x80) != 0x80)
+                if ((protocolBuff[19] & 0x80) != 0x80)
                 {
                     package.AfterTimeout = 0;
                 }
