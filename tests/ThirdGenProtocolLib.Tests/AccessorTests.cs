@@ -115,5 +115,13 @@ namespace ThirdGenProtocolLib.Tests
         protected override IDataAccessor Accessor => Singleton.NormalSingleton<DataAccessorXCenter>.Instance;
 
         protected override string Network => "127.0.2.";
+
+        [Fact]
+        public void FailedBinSendStaysFailedWhenTheScannerAnswers()
+        {
+            Host.Select(Equipment(8));
+
+            Assert.Equal(PackageResult.NetChannelError, Accessor.SendBinData(new PackageRequestV3 { DataThree = new byte[] { 1, 2, 3 }, Timeout = 100 }));
+        }
     }
 }

@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using ProtocalLibComomon;
+using SI.ControllerMode.Equipment;
 using Xunit;
 
 namespace ThirdGenProtocolLib.Tests
@@ -49,6 +51,18 @@ namespace ThirdGenProtocolLib.Tests
             Assert.Equal(PackageResult.NoDevice, Accessor.SendData(Host.Write(0x1100, 14)));
             Assert.Equal(PackageResult.NoDevice, Accessor.SendBinData(Host.Bin(Host.Write(0x1100, 14))));
             Assert.Equal(PackageResult.NoDevice, Host.Read(Accessor, 0x1100, 1).State);
+        }
+
+        [Fact]
+        public void PortModeWritesTheGivenEquipmentList()
+        {
+            var selected = Equipment(17);
+            var given = Equipment(18);
+            Host.Select(selected).IsPortMode = true;
+
+            Assert.Equal(PackageResult.OK, Accessor.SendData(Host.Write(0x1300, 15), false, new List<AbstractEquipment> { given }));
+            Assert.Equal(new byte[] { 15 }, Host.ReadBack(Accessor, 0x1300, 1, given));
+            Assert.Null(Host.ReadBack(Accessor, 0x1300, 1));
         }
 
         [Fact]

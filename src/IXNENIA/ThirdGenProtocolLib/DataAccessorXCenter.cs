@@ -138,6 +138,7 @@ namespace ThirdGenProtocolLib
                 else
                 {
                     result = PackageResult.NetChannelError;
+                    return result;
                 }
             }
             else

@@ -282,7 +282,7 @@ namespace ThirdGenProtocolLib
                 Stopwatch sw = Stopwatch.StartNew();
                 if (Singleton.NormalSingleton<SelectedEquipmentManager>.Instance.IsPortMode)
                 {
-                    PackageResult prRet= SendBinData(pRequestV3.ToBinPackage(), true, listEquipment, isBroadcast);
+                    PackageResult prRet= SendBinData(pRequestV3.ToBinPackage(), isPublicDevice, listEquipment, isBroadcast);
                     pRequestV3.SpendTime = sw.ElapsedMilliseconds;
                     return prRet;
                 }
