@@ -13,11 +13,11 @@ namespace ThirdGenProtocolLib.Common
             return pv3;
         }
 
-        public static PackageRequestV3 ToBinPackage(this List<PackageRequestV3> pv3)
+        public static PackageRequestV3 ToBinPackage(this List<PackageRequestV3> requests)
         {
-            PackageRequestV3 pv32 = new PackageRequestV3();
-            pv32.DataThree = Operate.GetBinPage(pv3);
-            return pv32;
+            PackageRequestV3 binPackage = new PackageRequestV3();
+            binPackage.DataThree = Operate.GetBinPage(requests);
+            return binPackage;
         }
     }
 }

@@ -50,8 +50,8 @@ namespace ThirdGenProtocol
                     DeviceLogHelper.DeviceLog.LogResult(r);
                     return r;
                 }
-                var Equipments = SI.ControllerMode.Equipment.SelectedEquipmentManager.Instance.SelectedEquipmentList[0];
-                var readDataSuccess = SI.MarsProxy.Mars.LCTMarsServerProxy.Instance.ReadData(out var readData, packageRequestV3.ScanboardAddr, packageRequestV3.Length, Equipments.ControllerCustomName, (byte)Equipments.OutputId, (ushort)Equipments.Index, 300, "", Equipments.SenderIndex);
+                var selectedEquipment = SI.ControllerMode.Equipment.SelectedEquipmentManager.Instance.SelectedEquipmentList[0];
+                var readDataSuccess = SI.MarsProxy.Mars.LCTMarsServerProxy.Instance.ReadData(out var readData, packageRequestV3.ScanboardAddr, packageRequestV3.Length, selectedEquipment.ControllerCustomName, (byte)selectedEquipment.OutputId, (ushort)selectedEquipment.Index, 300, "", selectedEquipment.SenderIndex);
                 if (readDataSuccess)
                 {
                     r.State = ProtocalLibComomon.PackageResult.ePackageSucc;
@@ -380,11 +380,11 @@ namespace ThirdGenProtocol
             //PortMode
             if (SI.ControllerMode.Equipment.SelectedEquipmentManager.Instance.IsPortMode && SI.ControllerMode.Equipment.SelectedEquipmentManager.Instance.SelectPorts.Count > 0)
             {
-                foreach (var item in SI.ControllerMode.Equipment.SelectedEquipmentManager.Instance.SelectPorts)
+                foreach (var port in SI.ControllerMode.Equipment.SelectedEquipmentManager.Instance.SelectPorts)
                 {
-                    var index = SI.ControllerMode.Equipment.SelectedEquipmentManager.Instance.SelectedEquipmentList.FirstOrDefault(r => r.OutputId == item);
+                    var equipment = SI.ControllerMode.Equipment.SelectedEquipmentManager.Instance.SelectedEquipmentList.FirstOrDefault(r => r.OutputId == port);
                     var LCTMarsWriteResult = SI.MarsProxy.Mars.LCTMarsServerProxy.Instance.WriteData(package.DataThree,
-                       package.ScanboardAddr, index.ControllerCustomName, index.SenderIndex, (byte)index.OutputId,
+                       package.ScanboardAddr, equipment.ControllerCustomName, equipment.SenderIndex, (byte)equipment.OutputId,
                        65535, package.Timeout + package.SleepTime);
 
                     if (!LCTMarsWriteResult)

@@ -194,16 +194,16 @@ namespace ThirdGenProtocolLib
 
             if (NormalSingleton<SelectedEquipmentManager>.Instance.IsPortMode)
             {
-                var result = SendBinData(tmpPackage.ToBinPackage(), isPublicDevice, listEquipment, isBroadcast);
+                var binResult = SendBinData(tmpPackage.ToBinPackage(), isPublicDevice, listEquipment, isBroadcast);
                 tmpPackage.SpendTime = sp.ElapsedMilliseconds;
-                return result;
+                return binResult;
             }
 
 
 
-            PackageResult result2;
+            PackageResult result;
 
-            result2 = PackageResult.UnknowError;
+            result = PackageResult.UnknowError;
             AbstractEquipment equip = null;
 
             if (isPublicDevice)
@@ -224,13 +224,13 @@ namespace ThirdGenProtocolLib
                      tmpPackage.ScanboardAddr,
                      tmpPackage.DataThree, 0, NormalSingleton<SelectedEquipmentManager>.Instance.IsBroadcast,
                      ((MxControllerEquipment)equip).CabinetInfo.OutputCardID);
-                    result2 = NormalSingleton<XCenterService>.Instance.WriteData(equip.IpAddress, task, clientTimeout)
+                    result = NormalSingleton<XCenterService>.Instance.WriteData(equip.IpAddress, task, clientTimeout)
                         ? PackageResult.Success
                         : PackageResult.NetChannelError;
                 }
                 else
                 {
-                    result2 = SendBinData(tmpPackage.ToBinPackage(),
+                    result = SendBinData(tmpPackage.ToBinPackage(),
                         NormalSingleton<SelectedEquipmentManager>.Instance.IsBroadcast,
                         NormalSingleton<SelectedEquipmentManager>.Instance.SelectedEquipmentList, isBroadcast);
                     tmpPackage.SpendTime = sp.ElapsedMilliseconds;
@@ -252,13 +252,13 @@ namespace ThirdGenProtocolLib
                         tmpPackage.ScanboardAddr,
                         tmpPackage.DataThree, 0, isBroadcast,
                         ((MxControllerEquipment)equip).CabinetInfo.OutputCardID);
-                    result2 = NormalSingleton<XCenterService>.Instance.WriteData(equip.IpAddress, task, clientTimeout)
+                    result = NormalSingleton<XCenterService>.Instance.WriteData(equip.IpAddress, task, clientTimeout)
                         ? PackageResult.Success
                         : PackageResult.NetChannelError;
                 }
                 else
                 {
-                    result2 =
+                    result =
                         SendBinData(tmpPackage.ToBinPackage(), isPublicDevice,
                             listEquipment, isBroadcast);
                     tmpPackage.SpendTime = sp.ElapsedMilliseconds;
@@ -282,7 +282,7 @@ namespace ThirdGenProtocolLib
             }
 
             tmpPackage.SpendTime = sp.ElapsedMilliseconds;
-            return result2;
+            return result;
         }
 
         /// <summary>
