@@ -46,7 +46,7 @@ namespace ThirdGenProtocolLib.Common
 
                 binArray = ms.ToArray();
 
-                int binArrayLength = (int)binArray.LongLength;
+                int binArrayLength = binArray.Length;
                 binArray[4] = (byte)binArrayLength;
                 binArray[5] = (byte)(binArrayLength >> 8);
                 binArray[6] = (byte)(binArrayLength >> 16);
@@ -66,8 +66,7 @@ namespace ThirdGenProtocolLib.Common
         {
             int taskLength = block.DataThree.Length + 32;
             int packageCount = 1;
-            int funcCode = (int)block.DataThree.Length;
-            int sp = block.SleepTime;
+            int funcCode = block.DataThree.Length;
 
             byte[] taskPackage = new byte[taskLength];
             taskPackage[0] = (byte)(taskLength);
@@ -84,8 +83,8 @@ namespace ThirdGenProtocolLib.Common
             taskPackage[11] = (byte)(funcCode >> 8);
             taskPackage[12] = (byte)(funcCode >> 16);
             taskPackage[13] = (byte)(funcCode >> 24);
-            taskPackage[14] = (byte)(sp);
-            taskPackage[15] = (byte)(sp >> 8);
+            taskPackage[14] = (byte)(block.SleepTime);
+            taskPackage[15] = (byte)(block.SleepTime >> 8);
             taskPackage[16] = (byte)(block.Timeout);
             taskPackage[17] = (byte)(block.Timeout >> 8);
             if (block.AfterTimeout > 0)

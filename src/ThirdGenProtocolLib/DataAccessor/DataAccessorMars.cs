@@ -193,8 +193,8 @@ namespace ThirdGenProtocol
                 if (isBroadcast)
                 {
                     var LCTMarsWriteResult = SI.MarsProxy.Mars.LCTMarsServerProxy.Instance.WriteData(packageRequestV3.DataThree,
-                        packageRequestV3.ScanboardAddr, listEquipment[0].ControllerCustomName, (byte)255,
-                        (byte)255, (ushort)65535, packageRequestV3.Timeout + packageRequestV3.SleepTime);
+                        packageRequestV3.ScanboardAddr, listEquipment[0].ControllerCustomName, 255,
+                        255, 65535, packageRequestV3.Timeout + packageRequestV3.SleepTime);
 
                     if (packageRequestV3.AfterTimeout > 0)
                     {
@@ -326,8 +326,8 @@ namespace ThirdGenProtocol
                 {
 
                     var LCTMarsWriteResult = SI.MarsProxy.Mars.LCTMarsServerProxy.Instance.WriteData(packageRequestV3.DataThree,
-                        packageRequestV3.ScanboardAddr, listEquipment[0].ControllerCustomName, (byte)255, (byte)255,
-                        (ushort)65535, packageRequestV3.Timeout + packageRequestV3.SleepTime);
+                        packageRequestV3.ScanboardAddr, listEquipment[0].ControllerCustomName, 255, 255,
+                        65535, packageRequestV3.Timeout + packageRequestV3.SleepTime);
 
                     if (packageRequestV3.AfterTimeout > 0)
                     {

@@ -61,7 +61,7 @@ namespace ThirdGenProtocolLib
                     selectEquipment = Equipment;
                 }
 
-                var task = new SelfTestReadUServer((int)selectEquipment.OutputId, (int)selectEquipment.Index,
+                var task = new SelfTestReadUServer(selectEquipment.OutputId, selectEquipment.Index,
                     (int)tmpPackage.ScanboardAddr,
                     ((MxControllerEquipment)selectEquipment).CabinetInfo.OutputCardID,
                     tmpPackage.Length);
@@ -183,9 +183,7 @@ namespace ThirdGenProtocolLib
 
 
 
-            PackageResult result;
-
-            result = PackageResult.UnknowError;
+            PackageResult result = PackageResult.UnknowError;
             AbstractEquipment equip = null;
 
             if (isPublicDevice)
@@ -201,7 +199,7 @@ namespace ThirdGenProtocolLib
 
                 if (NormalSingleton<SelectedEquipmentManager>.Instance.IsBroadcast)
                 {
-                    var task = new SelfTestWriteUServer((int)equip.OutputId, (int)equip.Index,
+                    var task = new SelfTestWriteUServer(equip.OutputId, equip.Index,
                         tmpPackage.ScanboardAddr,
                         tmpPackage.DataThree, true,
                         ((MxControllerEquipment)equip).CabinetInfo.OutputCardID);
@@ -225,7 +223,7 @@ namespace ThirdGenProtocolLib
                 equip = listEquipment[0];
                 if (isBroadcast)
                 {
-                    var task = new SelfTestWriteUServer((int)equip.OutputId, (int)equip.Index,
+                    var task = new SelfTestWriteUServer(equip.OutputId, equip.Index,
                         tmpPackage.ScanboardAddr,
                         tmpPackage.DataThree, true,
                         ((MxControllerEquipment)equip).CabinetInfo.OutputCardID);
@@ -265,7 +263,7 @@ namespace ThirdGenProtocolLib
         /// <param name="package">要写入的包体</param>
         /// <param name="isPublicDevice">是否公共的设备</param>
         /// <param name="isBroadcast">是否广播</param>
-        public PackageResult SendDataNew(IPackage package, bool isPublicDevice = true, List<AbstractEquipment> listEquipment = null, bool isBroadcast = false, int clientTimeout = 30 * 1000, bool isSingleCardBoardcast = false, byte deviceType = (byte)1)
+        public PackageResult SendDataNew(IPackage package, bool isPublicDevice = true, List<AbstractEquipment> listEquipment = null, bool isBroadcast = false, int clientTimeout = 30 * 1000, bool isSingleCardBoardcast = false, byte deviceType = 1)
         {
             return SendData(package, isPublicDevice, listEquipment, isBroadcast, clientTimeout, isSingleCardBoardcast);
         }
@@ -284,7 +282,7 @@ namespace ThirdGenProtocolLib
             for (int i = 0; i < equips.Count; i++)
             {
                 equip = equips[i];
-                var task = new SelfTestWriteUServer((int)equip.OutputId, (int)equip.Index,
+                var task = new SelfTestWriteUServer(equip.OutputId, equip.Index,
                     pkg.ScanboardAddr,
                     pkg.DataThree, false,
                     ((MxControllerEquipment)equip).CabinetInfo.OutputCardID);

@@ -61,7 +61,7 @@ namespace ThirdGenProtocolLib
                     selectEquipment = Equipment;
                 }
 
-                var task = new SelfTestReadRequestCard((int)selectEquipment.OutputId, (int)selectEquipment.Index,
+                var task = new SelfTestReadRequestCard(selectEquipment.OutputId, selectEquipment.Index,
                     tmpPackage.ScanboardAddr,
                     tmpPackage.Length, 0,
                     ((MxControllerEquipment)selectEquipment).CabinetInfo.OutputCardID);
@@ -174,8 +174,9 @@ namespace ThirdGenProtocolLib
 
             if (tmpPackage.Timeout > 0)
             {
-                var t = Nova.SampleFrameWork.Common.NormalSingleton<PollingScannerLogic>.Instance.CheckOneScannerState(tmpPackage.Timeout / 100 + 1, 100, 100, isPublicDevice ? NormalSingleton<SelectedEquipmentManager>.Instance.SelectedEquipmentList[0] : listEquipment[0]);
-                result = t ? PackageResult.Success : PackageResult.NetChannelError;
+                result = Nova.SampleFrameWork.Common.NormalSingleton<PollingScannerLogic>.Instance.CheckOneScannerState(tmpPackage.Timeout / 100 + 1, 100, 100, isPublicDevice ? NormalSingleton<SelectedEquipmentManager>.Instance.SelectedEquipmentList[0] : listEquipment[0])
+                    ? PackageResult.Success
+                    : PackageResult.NetChannelError;
             }
 
             if (tmpPackage.AfterTimeout > 0)
@@ -201,9 +202,7 @@ namespace ThirdGenProtocolLib
 
 
 
-            PackageResult result;
-
-            result = PackageResult.UnknowError;
+            PackageResult result = PackageResult.UnknowError;
             AbstractEquipment equip = null;
 
             if (isPublicDevice)
@@ -220,7 +219,7 @@ namespace ThirdGenProtocolLib
 
                 if (NormalSingleton<SelectedEquipmentManager>.Instance.IsBroadcast)
                 {
-                    var task = new SelfTestWriteRequestCard((int)equip.OutputId, (int)equip.Index,
+                    var task = new SelfTestWriteRequestCard(equip.OutputId, equip.Index,
                      tmpPackage.ScanboardAddr,
                      tmpPackage.DataThree, 0, NormalSingleton<SelectedEquipmentManager>.Instance.IsBroadcast,
                      ((MxControllerEquipment)equip).CabinetInfo.OutputCardID);
@@ -248,7 +247,7 @@ namespace ThirdGenProtocolLib
 
                 if (isBroadcast)
                 {
-                    var task = new SelfTestWriteRequestCard((int)equip.OutputId, (int)equip.Index,
+                    var task = new SelfTestWriteRequestCard(equip.OutputId, equip.Index,
                         tmpPackage.ScanboardAddr,
                         tmpPackage.DataThree, 0, isBroadcast,
                         ((MxControllerEquipment)equip).CabinetInfo.OutputCardID);
@@ -292,7 +291,7 @@ namespace ThirdGenProtocolLib
         /// <param name="package">要写入的包体</param>
         /// <param name="isPublicDevice">是否公共的设备</param>
         /// <param name="isBroadcast">是否广播</param>
-        public PackageResult SendDataNew(IPackage package, bool isPublicDevice = true, List<AbstractEquipment> listEquipment = null, bool isBroadcast = false, int clientTimeout = 30 * 1000, bool isSingleCardBoardcast = false, byte deviceType = (byte)1)
+        public PackageResult SendDataNew(IPackage package, bool isPublicDevice = true, List<AbstractEquipment> listEquipment = null, bool isBroadcast = false, int clientTimeout = 30 * 1000, bool isSingleCardBoardcast = false, byte deviceType = 1)
         {
             return SendData(package, isPublicDevice, listEquipment, isBroadcast, clientTimeout, isSingleCardBoardcast);
         }
